@@ -74,12 +74,17 @@ namespace AppServerStub
             }
         }
 
-        private T Session<T>(Func<T> operation)
+        private void LoggedIn()
         {
             if (user == null)
             {
                 throw new FaultException("La sesion no ha hecho ProgramLogin");
             }
+        }
+
+        private T Session<T>(Func<T> operation)
+        {
+            LoggedIn();
             try
             {
                 return operation();
@@ -163,7 +168,7 @@ namespace AppServerStub
 
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            Session(() => pDataIN);
+            LoggedIn();
             try
             {
                 pDataOUT = Rows((string)pDataIN[0], pDataIN.Skip(1).ToArray());
@@ -211,7 +216,7 @@ namespace AppServerStub
 
         public int CalBase(object[] pDataIn, out object[] pDataOut, out string pStError)
         {
-            Session(() => pDataIn);
+            LoggedIn();
             double sum = 0, number;
             foreach (object value in pDataIn)
             {
