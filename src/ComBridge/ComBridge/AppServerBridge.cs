@@ -47,15 +47,10 @@ namespace ComBridge
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException ex)
             {
                 InicializaServer();
-                G = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (G == null)
-                {
-                    return System.DBNull.Value;
-                }
-                return G;
+                throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
             catch (TimeoutException ex)
             {
