@@ -22,7 +22,7 @@ namespace ComBridge
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin( g_data_in, out  g_data_out, out g_Txterror) != 0)
             {
                 throw new COMException(g_Txterror);
@@ -254,8 +254,8 @@ namespace ComBridge
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
         /// <returns>0 Todo bien, otro valor Error</returns>
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
@@ -530,12 +530,12 @@ namespace ComBridge
         }
 
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
-            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerWcf>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerWcf>(host, port).Channel;
         }
         private void OnChannelFaulted(object sender, EventArgs e)
         {

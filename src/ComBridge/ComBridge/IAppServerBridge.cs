@@ -7,7 +7,7 @@ namespace ComBridge
     [ComVisible(true)]
     public interface IAppServerBridge
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         #region Metodos
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);

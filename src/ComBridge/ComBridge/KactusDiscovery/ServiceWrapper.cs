@@ -7,15 +7,15 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Canal WCF hacia el servidor de aplicaciones: valueA es el host, valueB el puerto TCP
+    /// Canal WCF hacia el servidor de aplicaciones, en host y puerto TCP
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
-            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), "net.tcp://" + valueA + ":" + valueB + "/KBpBeotoWCF");
+            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), "net.tcp://" + host + ":" + port + "/KBpBeotoWCF");
             AddKnownTypes(factory.Endpoint);
             Channel = factory.CreateChannel();
         }
