@@ -13,7 +13,7 @@ namespace ComBridge
     System.Runtime.InteropServices.ProgId("KBpBeotoBD.KBpBeoto")]
     public class AppServerBridge : IAppServerBridge, IAppServer, IDisposable
     {        
-        private ServiceReference.IAppServerWcf com;
+        private ServiceReference.IAppServerWcf channel;
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public AppServerBridge()
@@ -36,7 +36,7 @@ namespace ComBridge
 
             try
             {
-                G = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                G = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (G == null)
                 {
                     return System.DBNull.Value;
@@ -90,7 +90,7 @@ namespace ComBridge
                 
             try
             {
-                G = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData);
+                G = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData);
                 Params = "";
                 return G;
             }
@@ -101,7 +101,7 @@ namespace ComBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                G = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData);
+                G = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData);
                 Params = "";
                 return G;
             }
@@ -130,7 +130,7 @@ namespace ComBridge
 
             try
             {
-                return com.AS_DataRequest(ProviderName, udt);
+                return channel.AS_DataRequest(ProviderName, udt);
             }
             catch (FaultException ex)
             {
@@ -139,7 +139,7 @@ namespace ComBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                return com.AS_DataRequest(ProviderName, udt);
+                return channel.AS_DataRequest(ProviderName, udt);
             }
             catch (TimeoutException ex)
             {
@@ -155,7 +155,7 @@ namespace ComBridge
         {
             try
             {
-                return com.AS_GetProviderNames();
+                return channel.AS_GetProviderNames();
             }
             catch (FaultException ex)
             {
@@ -164,7 +164,7 @@ namespace ComBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                return com.AS_GetProviderNames();
+                return channel.AS_GetProviderNames();
             }
             catch (TimeoutException ex)
             {
@@ -180,7 +180,7 @@ namespace ComBridge
         {
             try
             {
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return channel.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -189,7 +189,7 @@ namespace ComBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return channel.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException ex)
             {
@@ -205,7 +205,7 @@ namespace ComBridge
         {
             try
             {
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -214,7 +214,7 @@ namespace ComBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException ex)
             {
@@ -230,7 +230,7 @@ namespace ComBridge
         {
             try
             {
-                com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+                channel.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -265,7 +265,7 @@ namespace ComBridge
                 object[] Lo_datain = (object[])p_data_in;
                 object[] Lo_dataout;
 
-                int V_codi = com.ProgramLogin(Lo_datain, out Lo_dataout, out p_txtError);
+                int V_codi = channel.ProgramLogin(Lo_datain, out Lo_dataout, out p_txtError);
                 p_data_out = Lo_dataout;
 
                 return V_codi;
@@ -276,7 +276,7 @@ namespace ComBridge
             }
             catch (CommunicationException ex)
             {
-                if (((IClientChannel)com).State != CommunicationState.Opened)
+                if (((IClientChannel)channel).State != CommunicationState.Opened)
                 {
                     throw new System.Runtime.InteropServices.COMException(ex.Message);
                 }
@@ -309,7 +309,7 @@ namespace ComBridge
             try
             {
                 object[] DataOUT;
-                int v_Result = com.Generic(DataIN, out DataOUT);
+                int v_Result = channel.Generic(DataIN, out DataOUT);
                 pDataOUT = DataOUT;
                 return v_Result;
 
@@ -339,7 +339,7 @@ namespace ComBridge
         {
             try
             {
-                return com.BuscarFechaServidor();
+                return channel.BuscarFechaServidor();
             }
             catch (FaultException ex)
             {
@@ -368,7 +368,7 @@ namespace ComBridge
             {
                 object[] DataProg = (object[])pArrPrograma;
                 object[] DataPath;
-                com.BuscarPathProgramaArreglo(DataProg, pStParams, pStTipUsua, pStCodUsua, out DataPath);
+                channel.BuscarPathProgramaArreglo(DataProg, pStParams, pStTipUsua, pStCodUsua, out DataPath);
                 pDataOUT = DataPath;
                 return;
             }
@@ -395,7 +395,7 @@ namespace ComBridge
             try
             {
                 object[] DataIN = (object[])pDataIN;
-                int result = com.GenerarRMT(DataIN);
+                int result = channel.GenerarRMT(DataIN);
                 return result;
             }
             catch (FaultException ex)
@@ -420,7 +420,7 @@ namespace ComBridge
         {
             try
             {
-                com.ActualizarSalidas(pStCodProg);
+                channel.ActualizarSalidas(pStCodProg);
             }
             catch (FaultException ex)
             {
@@ -448,7 +448,7 @@ namespace ComBridge
             try
             {
                 object[] DataIN = (object[])pDataIN;
-                com.AsignaEmpresa(DataIN);
+                channel.AsignaEmpresa(DataIN);
             }
             catch (FaultException ex)
             {
@@ -476,7 +476,7 @@ namespace ComBridge
             {
                 object[] DataIN = (object[])pDataIN;
                 object[] DataOUT;
-                int result = com.EjecutarSQL(DataIN, out DataOUT, out pStError);
+                int result = channel.EjecutarSQL(DataIN, out DataOUT, out pStError);
                 pDataOUT = DataOUT;
                 return result;
             }
@@ -507,7 +507,7 @@ namespace ComBridge
             {
                 object[] DataIN = (object[])pDataIn;
                 object[] DataOUT;
-                int result = com.CalBase(DataIN, out DataOUT, out pStError);
+                int result = channel.CalBase(DataIN, out DataOUT, out pStError);
                 pDataOut = DataOUT;
                 return result;
             }
@@ -535,7 +535,7 @@ namespace ComBridge
             g_host = host;
             g_port = port;
 
-            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerWcf>(host, port).Channel;
+            channel = new KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerWcf>(host, port).Channel;
         }
         private void OnChannelFaulted(object sender, EventArgs e)
         {
@@ -544,15 +544,15 @@ namespace ComBridge
 
         public void Dispose()
         {
-            if (com != null)
+            if (channel != null)
             {
-                if (((IClientChannel)com).State == CommunicationState.Faulted)
+                if (((IClientChannel)channel).State == CommunicationState.Faulted)
                 {
-                    ((IClientChannel)com).Abort();
+                    ((IClientChannel)channel).Abort();
                 }
                 else
                 {
-                    ((IClientChannel)com).Close();
+                    ((IClientChannel)channel).Close();
                 }
 
             }
