@@ -32,16 +32,16 @@ namespace ComBridge
  
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object G = null;
+            object result;
 
             try
             {
-                G = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (G == null)
+                result = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     return System.DBNull.Value;
                 }
-                return G;
+                return result;
             }
             catch (FaultException ex)
             {
@@ -64,7 +64,7 @@ namespace ComBridge
         }
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
         {
-            object G = null;
+            object result;
 
             if (CommandText == null)
             {
@@ -90,9 +90,9 @@ namespace ComBridge
                 
             try
             {
-                G = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData);
+                result = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData);
                 Params = "";
-                return G;
+                return result;
             }
             catch (FaultException ex)
             {
@@ -101,9 +101,9 @@ namespace ComBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                G = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData);
+                result = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData);
                 Params = "";
-                return G;
+                return result;
             }
             catch (TimeoutException ex)
             {
@@ -395,8 +395,7 @@ namespace ComBridge
             try
             {
                 object[] DataIN = (object[])pDataIN;
-                int result = channel.GenerarRMT(DataIN);
-                return result;
+                return channel.GenerarRMT(DataIN);
             }
             catch (FaultException ex)
             {
